@@ -254,7 +254,7 @@ namespace LycansMod.Afterlife
             // On return here, every button keeps its previous state.
             if (s == null || me == null) return;
             int points = s.Points(me.Index);
-            bool play = GameManager.LocalGameState == GameState.EGameState.Playing;
+            bool play = GameManager.LocalGameState == GameState.EGameState.Play;
             _points.text = Translations.Text("Influence : ", "Influence: ") + points + " / " + Plugin.MaxPoints;
             bool meeting = GameManager.LocalGameState == GameState.EGameState.Meeting;
             _hint.text = play
