@@ -14,7 +14,7 @@ using UnityEngine.UI;
 
 public static class Program
 {
-    const float FrameSeconds = 0.1f;
+    const float FrameSeconds = 0.25f;
 
     public static void Main(string[] args)
     {
@@ -106,7 +106,8 @@ public static class Program
                              .Select(d => d.IsLocked ? "locked" : d.IsOpen ? "open" : "closed")) + "\n"
                          + "potions: " + string.Join(", ", UnityEngine.Object.FindObjectsOfType<Potion>()
                              .Select(o => "colour " + o.ColorIndex + " " + EffectManager.Effects[o.EffectIndex])) + "\n"
-                         + "vote: " + (left.HasValue ? left.Value.ToString("0.#") + " s left" : "not running") + "\n"
+                         + "effects drawn: " + string.Join(", ", gm._potionEffects) + "\n"
+                         + "vote: " + (left.HasValue ? left.Value.ToString("0") + " s left" : "not running") + "\n"
                          + "alchemist hand-outs: " + gm.AlchemistHandOuts + "\n";
                 break;
             default: return "unknown command: " + line + "\n";
