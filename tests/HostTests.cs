@@ -73,7 +73,7 @@ public class HostTests
     [Fact]
     public void RoundLoadClearsPointsTimersAndHarvestAndClosesTheBook()
     {
-        string output = Play(FivePoints.Concat(new[] { "die 0", "key N", "click Bob", "click Rush", "click Bless",
+        string output = Play(new[] { "die 0", "key N", "click Bob", "click Rush" }.Concat(FivePoints).Concat(new[] { "click Bless",
             "state loading", "screen", "state play", "key N", "screen", "player 1" }).ToArray());
         string[] screens = Screens(output);
         Assert.Equal("cursor: hidden", screens[0]);
@@ -218,6 +218,7 @@ public class HostTests
             "key F8", "click Active", "key F8", "click Rush", "player 1", "loot 1 100", "screen");
         Assert.Contains("Bob: alive, hunger 50, speed 5", output);
         Assert.Contains("counted 100", output);
+        Assert.Contains("Influence: 1 / 5", Screens(output).Last());
         Assert.DoesNotContain("AbilityHud", Screens(output).Last());
         Assert.Contains("Active = False", File.ReadAllText(Path.Combine(Config, "lycans.afterlife.cfg")));
     }
