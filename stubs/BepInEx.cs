@@ -49,9 +49,11 @@ namespace BepInEx.Configuration
         readonly Dictionary<string, string> _read = new Dictionary<string, string>();
         readonly List<ConfigEntryBase> _entries = new List<ConfigEntryBase>();
 
+        readonly string _path;
+
         public ConfigFile(string path)
         {
-            ConfigFilePath = path;
+            _path = path;
             if (!File.Exists(path)) return;
             string section = "";
             foreach (string line in File.ReadAllLines(path).Select(l => l.Trim()))
@@ -61,8 +63,6 @@ namespace BepInEx.Configuration
                     _read[section + "." + line.Split('=')[0].Trim()] = line.Substring(line.IndexOf('=') + 1).Trim();
             }
         }
-
-        public string ConfigFilePath { get; }
 
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description)
         {
@@ -78,7 +78,7 @@ namespace BepInEx.Configuration
 
         internal void Save()
         {
-            Directory.CreateDirectory(Path.GetDirectoryName(ConfigFilePath));
+            Directory.CreateDirectory(Path.GetDirectoryName(_path));
             var text = new List<string>();
             foreach (IGrouping<string, ConfigEntryBase> section in _entries.GroupBy(e => e.Section))
             {
@@ -87,7 +87,7 @@ namespace BepInEx.Configuration
                     text.AddRange(new[] { "", "## " + e.Description, e.Key + " = " + e.Text });
                 text.Add("");
             }
-            File.WriteAllLines(ConfigFilePath, text);
+            File.WriteAllLines(_path, text);
         }
     }
 

@@ -137,7 +137,7 @@ namespace UnityEngine
         public static float unscaledTime { get; internal set; }
     }
 
-    public enum KeyCode { None, Escape, N, V, F8, F9 }
+    public enum KeyCode { None, Escape, N, F8, F9 }
 
     public static class Input
     {
@@ -207,7 +207,7 @@ namespace UnityEngine
         public Color(float r, float g, float b, float a = 1f) { this.r = r; this.g = g; this.b = b; this.a = a; }
     }
 
-    public enum TextAnchor { UpperLeft, MiddleLeft, MiddleCenter }
+    public enum TextAnchor { MiddleLeft, MiddleCenter }
 
     public sealed class RectOffset
     {

@@ -15,7 +15,7 @@ public class HostTests
     {
         if (Directory.Exists(Config)) Directory.Delete(Config, true);
         Directory.CreateDirectory(Config);
-        File.WriteAllText(Path.Combine(Config, "LycansMods.cfg"), "[Développement]\nModeDeveloppeur = " + developerMode + "\n");
+        File.WriteAllText(Path.Combine(Config, "mods.shared.cfg"), "[Développement]\nModeDeveloppeur = " + developerMode + "\n");
         var start = new ProcessStartInfo("dotnet", "Host.dll")
         {
             WorkingDirectory = AppContext.BaseDirectory, RedirectStandardInput = true, RedirectStandardOutput = true,

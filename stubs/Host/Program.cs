@@ -34,7 +34,7 @@ public static class Program
     {
         Paths.ConfigPath = configPath;
         Directory.CreateDirectory(configPath);
-        string shared = Path.Combine(configPath, "LycansMods.cfg");
+        string shared = Path.Combine(configPath, "mods.shared.cfg");
         if (!File.Exists(shared)) File.WriteAllText(shared, "[Développement]\nModeDeveloppeur = true\n");
         foreach (string dll in Directory.GetFiles(pluginsPath, "*.dll"))
             foreach (Type type in Assembly.LoadFrom(dll).GetTypes().Where(t => t.GetCustomAttribute<BepInPlugin>() != null))

@@ -26,16 +26,15 @@ namespace LycansMods.Shared
             _hud._value.text = value;
             _hud._fill.color = colour;
             _hud._fill.fillAmount = fill;
-            // BottomLeft, the one placement.
-            RectTransform box = (RectTransform)_hud._box.transform;
-            box.anchorMin = box.anchorMax = Vector2.zero;
             _hud._box.SetActive(true);
             _hud._shown = true;
         }
 
         AbilityHud Build()
         {
+            // Placed bottom left, the one placement.
             RectTransform box = BookUi.Panel(transform, "Box", BookUi.Night).rectTransform;
+            box.anchorMin = box.anchorMax = Vector2.zero;
             box.offsetMin = new Vector2(24f, 24f);
             box.offsetMax = new Vector2(364f, 124f);
             BookUi.Vertical(box.gameObject, 4f, new RectOffset(12, 12, 10, 10));

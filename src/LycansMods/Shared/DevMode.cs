@@ -13,7 +13,7 @@ namespace LycansMods.Shared
         public static bool Guard(BaseUnityPlugin plugin, string name, string status)
         {
             if (_enabled == null)
-                _enabled = new ConfigFile(Path.Combine(Paths.ConfigPath, "LycansMods.cfg"))
+                _enabled = new ConfigFile(Path.Combine(Paths.ConfigPath, "mods.shared.cfg"))
                     .Bind("Développement", "ModeDeveloppeur", false, "Charge aussi les mods encore en test.");
             if (status != "test" || _enabled.Value) return true;
             plugin.Logger.LogInfo(name + " : mod en test, ignoré hors du mode développeur.");
