@@ -257,9 +257,9 @@ namespace LycansMod.Afterlife
             bool play = GameManager.LocalGameState == GameState.EGameState.Play;
             _points.text = Translations.Text("Influence : ", "Influence: ") + points + " / " + Plugin.MaxPoints;
             bool meeting = GameManager.LocalGameState == GameState.EGameState.Meeting;
-            _hint.text = play
-                ? ""
-                : Translations.Text("Vote pour abréger le meeting.", "Vote to shorten the meeting.");
+            _hint.text = meeting
+                ? Translations.Text("Vote pour abréger le meeting.", "Vote to shorten the meeting.")
+                : "";
             _hurry.gameObject.SetActive(meeting);
             // Each player can vote once. After voting, the button stays visible but disabled, and
             // its label changes.
