@@ -178,9 +178,9 @@ namespace LycansMod.Afterlife
                     Translations.Text("Changer", "Switch"), BookUi.Gold, BookUi.PaperLight, 16f,
                     DeadHooks.ToggleVoice, 12f),
                 38f, 140f);
-            // Act 10 with no target: the vote to shorten the meeting.
+            // The vote to shorten the meeting, with no target.
             _hurry = BookUi.Button(left, "", BookUi.Red, BookUi.PaperLight, 17f,
-                () => Plugin.Request(10, 0), 10f);
+                () => Plugin.Request(Plugin.ActHurry, 0), 10f);
             BookUi.Size(_hurry, 40f, -1f);
 
             BookUi.Text(left, Translations.Text("LES VIVANTS", "THE LIVING"), 14f, BookUi.Red,
@@ -196,14 +196,14 @@ namespace LycansMod.Afterlife
             BuildModSections(list);
             Section(list, Translations.Text("SUR LE VIVANT CHOISI", "ON THE CHOSEN LIVING PLAYER"));
             Transform actRow = Row(list);
-            _swift = Act(actRow, Translations.Text("Élan", "Rush"), 1, true);
-            _stamina = Act(actRow, Translations.Text("Souffle", "Breath"), 2, true);
-            _slow = Act(actRow, Translations.Text("Entrave", "Hinder"), 3, true);
+            _swift = Act(actRow, Translations.Text("Élan", "Rush"), Plugin.ActSwift, true);
+            _stamina = Act(actRow, Translations.Text("Souffle", "Breath"), Plugin.ActStamina, true);
+            _slow = Act(actRow, Translations.Text("Entrave", "Hinder"), Plugin.ActSlow, true);
             Section(list, Translations.Text("RÉCOLTE DU PROCHAIN CYCLE", "HARVEST OF THE NEXT CYCLE"));
             _harvest = BookUi.Text(list, "", 19f, BookUi.Ink, FontStyles.Bold, TextAlignmentOptions.TopLeft);
             Transform harvestRow = Row(list);
-            _down = Act(harvestRow, Translations.Text("Flétrir", "Wither"), 5, false);
-            _up = Act(harvestRow, Translations.Text("Bénir", "Bless"), 4, false);
+            _down = Act(harvestRow, Translations.Text("Flétrir", "Wither"), Plugin.ActHarvestDown, false);
+            _up = Act(harvestRow, Translations.Text("Bénir", "Bless"), Plugin.ActHarvestUp, false);
 
             _eventTitle = BookUi.Text(list, "", 14f, BookUi.Red, FontStyles.Bold, TextAlignmentOptions.TopLeft);
             _eventTitle.characterSpacing = 3f;
@@ -213,8 +213,8 @@ namespace LycansMod.Afterlife
             // This row belongs to Powers, not the scrolling list, so Doors, Potions and Close stay
             // below it.
             Transform powerRow = Row(powers);
-            _doors = Act(powerRow, Translations.Text("Portes", "Doors"), 8, false);
-            _potions = Act(powerRow, Translations.Text("Potions", "Potions"), 9, false);
+            _doors = Act(powerRow, Translations.Text("Portes", "Doors"), Plugin.ActDoors, false);
+            _potions = Act(powerRow, Translations.Text("Potions", "Potions"), Plugin.ActPotions, false);
             BookUi.Size(BookUi.Button(powerRow,
                     Translations.Text("Fermer", "Close") + " (" + Plugin.KeyName + ")",
                     BookUi.Red, BookUi.PaperLight, 17f, Close, 12f), 38f, -1f, 1f);
@@ -232,8 +232,8 @@ namespace LycansMod.Afterlife
         Button Act(Transform parent, string label, int act, bool onPlayer)
         {
             // The cost in the label is read once, when the book is built.
-            string cost = label + " · " + Plugin.Cost(act);
-            Button b = BookUi.Button(parent, cost, Violet, BookUi.PaperLight, 17f,
+            string caption = label + " · " + Plugin.Cost(act);
+            Button b = BookUi.Button(parent, caption, Violet, BookUi.PaperLight, 17f,
                 () => Plugin.Request(act, onPlayer ? _target : 0), 10f);
             BookUi.Size(b, 38f, -1f, 1f);
             return b;
@@ -277,15 +277,15 @@ namespace LycansMod.Afterlife
             RefreshRoster();
             foreach (Action refresh in _sectionRefresh) refresh();
             RefreshEvents(s, points, play);
-            _potions.interactable = play && GameManager.Instance.PotionsCount > 0 && points >= Plugin.Cost(9);
+            _potions.interactable = play && GameManager.Instance.PotionsCount > 0 && points >= Plugin.Cost(Plugin.ActPotions);
             // Doors can be bought only while `DoorsSpent` is still 0.
-            _doors.interactable = play && s.DoorsSpent == 0 && points >= Plugin.Cost(8);
+            _doors.interactable = play && s.DoorsSpent == 0 && points >= Plugin.Cost(Plugin.ActDoors);
 
             PlayerController target = PlayerLookup.ByIndex(_target);
             bool living = target != null && !target.IsDead;
-            _swift.interactable = living && play && points >= Plugin.Cost(1);
-            _stamina.interactable = living && play && points >= Plugin.Cost(2);
-            _slow.interactable = living && play && points >= Plugin.Cost(3);
+            _swift.interactable = living && play && points >= Plugin.Cost(Plugin.ActSwift);
+            _stamina.interactable = living && play && points >= Plugin.Cost(Plugin.ActStamina);
+            _slow.interactable = living && play && points >= Plugin.Cost(Plugin.ActSlow);
 
             int pct = s.NextHarvest;
             // Example: "+20 %  ·  current: -10 %". Zero is shown as "0 %" with no sign.
@@ -293,8 +293,8 @@ namespace LycansMod.Afterlife
                             Translations.Text("en cours : ", "current: ") +
                             (s.HarvestPercent > 0 ? "+" : "") + s.HarvestPercent + " %";
             // Bless stops at +50 and Wither at -50, checked on the value before the act.
-            _up.interactable = play && pct < 50 && points >= Plugin.Cost(4);
-            _down.interactable = play && pct > -50 && points >= Plugin.Cost(5);
+            _up.interactable = play && pct < Plugin.HarvestLimit && points >= Plugin.Cost(Plugin.ActHarvestUp);
+            _down.interactable = play && pct > -Plugin.HarvestLimit && points >= Plugin.Cost(Plugin.ActHarvestDown);
         }
 
         void BuildModSections(Transform parent)
@@ -358,11 +358,11 @@ namespace LycansMod.Afterlife
                     // Two buttons per row, counted over shown events only. Three shown events give
                     // rows of 2 and 1.
                     if (shown++ % 2 == 0) row = Row(_eventBox);
-                    // Copy of `i` so each button sends its own event index as act 7's argument.
+                    // Copy of `i` so each button sends its own event index as the event act's argument.
                     int index = i;
                     Button b = BookUi.Button(row,
                         (Translations.IsFrench() ? events[i]["fr"] : events[i]["en"]) as string,
-                        BookUi.Red, BookUi.PaperLight, 15f, () => Plugin.Request(7, index), 10f);
+                        BookUi.Red, BookUi.PaperLight, 15f, () => Plugin.Request(Plugin.ActEvent, index), 10f);
                     BookUi.Size(b, 38f, -1f, 1f);
                     _events.Add(b);
                 }
@@ -370,15 +370,15 @@ namespace LycansMod.Afterlife
             bool any = _events.Count > 0;
             _eventTitle.gameObject.SetActive(any);
             // The title shows "already called" first, then "night only", then the cost.
-            string state2 = state.EventSpent != 0
+            string status = state.EventSpent != 0
                 ? Translations.Text("DÉJÀ APPELÉ CE CYCLE", "ALREADY CALLED THIS CYCLE")
                 : !Plugin.IsNight
                     ? Translations.Text("LA NUIT SEULEMENT", "AT NIGHT ONLY")
-                    : Plugin.Cost(7) + Translations.Text(" POINTS", " POINTS");
-            _eventTitle.text = Translations.Text("APPELER UN ÉVÉNEMENT · ", "CALL AN EVENT · ") + state2;
+                    : Plugin.Cost(Plugin.ActEvent) + Translations.Text(" POINTS", " POINTS");
+            _eventTitle.text = Translations.Text("APPELER UN ÉVÉNEMENT · ", "CALL AN EVENT · ") + status;
             // Events are disabled rather than hidden, so the list stays put when night ends.
             bool allowed = play && Plugin.IsNight && state.EventSpent == 0 &&
-                           points >= Plugin.Cost(7);
+                           points >= Plugin.Cost(Plugin.ActEvent);
             foreach (Button b in _events) b.interactable = allowed;
         }
 
@@ -417,8 +417,7 @@ namespace LycansMod.Afterlife
                 // Copy per button, so each click selects its own player.
                 int index = p.Index;
                 bool chosen = index == _target;
-                PlayerController opened = p;
-                Button b = BookUi.Button(_roster, opened.PlayerData.Username.ToString(),
+                Button b = BookUi.Button(_roster, p.PlayerData.Username.ToString(),
                     chosen ? BookUi.Gold : BookUi.Row, chosen ? BookUi.PaperLight : BookUi.Ink, 18f,
                     () =>
                     {
