@@ -63,7 +63,7 @@ namespace LycansMod.Afterlife
         static ConfigEntry<KeyCode> _key;
 
         /// <summary>deaths already granted their points, by player index</summary>
-        static readonly bool[] Granted = new bool[32];
+        static readonly bool[] Granted = new bool[AfterlifeState.MaxPlayers];
         static ConfigEntry<int> _start, _perMeeting, _max;
         static ConfigEntry<int> _costBoost, _costCurse, _costHarvest, _costEvent, _costDoors, _costPotions;
         static ConfigEntry<float> _seconds, _stamina;
@@ -83,8 +83,8 @@ namespace LycansMod.Afterlife
         /// Null until the network carrier exists with its component. Every caller checks for null,
         /// and the admin commands are gated by `ready` for this.
         /// </summary>
-        internal static Afterlife.AfterlifeState State
-            => ModNetworkHub.Carrier?.GetComponent<Afterlife.AfterlifeState>();
+        internal static AfterlifeState State
+            => ModNetworkHub.Carrier?.GetComponent<AfterlifeState>();
         internal static bool Enabled => _enabled != null && _enabled.Value;
 
         internal static string KeyName => _key.Value.ToString();
@@ -309,7 +309,7 @@ namespace LycansMod.Afterlife
         static bool InGame() =>
             GameManager.LocalGameState == GameState.EGameState.Play || GameManager.LocalGameState == GameState.EGameState.Meeting;
 
-        static void GrantOnDeath(Afterlife.AfterlifeState s)
+        static void GrantOnDeath(AfterlifeState s)
         {
             // One grant per death (up to the configured maximum), once the player
             // lookup is ready.
@@ -341,7 +341,7 @@ namespace LycansMod.Afterlife
             s.DoorsSpent = 0;
 
             // the shortening vote: one use per dead player and meeting
-            for (int i = 0; i < 32; i++)
+            for (int i = 0; i < AfterlifeState.MaxPlayers; i++)
             {
                 s.SetHurried(i, false);
                 // Meeting points go only to players whose death grant has been recorded this
@@ -362,7 +362,7 @@ namespace LycansMod.Afterlife
             s.NextHarvest = 0;
             s.EventSpent = 0;
             s.DoorsSpent = 0;
-            for (int i = 0; i < 32; i++)
+            for (int i = 0; i < AfterlifeState.MaxPlayers; i++)
             {
                 s.SetPoints(i, 0);
                 s.SetHurried(i, false);
@@ -396,11 +396,10 @@ namespace LycansMod.Afterlife
 
         /// <summary>the dead shortens the meeting: a fixed step per vote, one free use
         /// per dead player and meeting, only during the meeting</summary>
-        static void Hurry(Afterlife.AfterlifeState s, PlayerController actor)
+        static void Hurry(AfterlifeState s, PlayerController actor)
         {
-            var gm = GameManager.Instance;
             if (GameManager.LocalGameState != GameState.EGameState.Meeting
-                || s.Hurried(actor.Index) || gm == null) return;
+                || s.Hurried(actor.Index) || GameManager.Instance == null) return;
             // The vote is marked as used only after the timer was really cut, so a refused vote
             // can be cast again.
             if (!ShortenMeeting(s, actor)) return;
@@ -412,7 +411,7 @@ namespace LycansMod.Afterlife
         /// timer is really running and above the floor (so it never lands below,
         /// and a timer under the floor is not reset upward), plus the shared
         /// announcement. True when the timer was shortened.</summary>
-        static bool ShortenMeeting(Afterlife.AfterlifeState s, PlayerController actor)
+        static bool ShortenMeeting(AfterlifeState s, PlayerController actor)
         {
             var gm = GameManager.Instance;
             // No value means the vote timer isn't running, and then the meeting is left alone.
@@ -432,7 +431,7 @@ namespace LycansMod.Afterlife
         /// force the book's actions on the selected player, without paying</summary>
         static void RegisterAdmin()
         {
-            System.Func<bool> ready = () => State != null && State.Object.HasStateAuthority;
+            Func<bool> ready = () => State != null && State.Object.HasStateAuthority;
             AdminCommands.Register("Au-delà", "Joueur choisi : +1 point",
                 () => AfterlifeHooks.Award(AdminCommands.Selected, 1), ready);
             AdminCommands.Register("Au-delà", "Joueur choisi : +5 points",
@@ -458,8 +457,7 @@ namespace LycansMod.Afterlife
             {
                 var usable = Events().FindAll(EventAllowed);
                 if (usable.Count > 0)
-                { var f = usable[UnityEngine.Random.Range(0, usable.Count)]["trigger"] as
-                    Func<bool>; if (f != null) f(); }
+                    (usable[UnityEngine.Random.Range(0, usable.Count)]["trigger"] as Func<bool>)?.Invoke();
             }, ready);
         }
 
@@ -473,7 +471,7 @@ namespace LycansMod.Afterlife
             Apply(State, act, selected != null ? selected.Index : -1);
         }
 
-        static void TriggerEvent(Afterlife.AfterlifeState s, PlayerController actor, int index)
+        static void TriggerEvent(AfterlifeState s, PlayerController actor, int index)
         {
             var events = Events();
             int cost = _costEvent.Value;
@@ -508,8 +506,7 @@ namespace LycansMod.Afterlife
             finally { _rerolling = false; }
 
             int changed = 0;
-            var potions = UnityEngine.Object.FindObjectsOfType<Potion>();
-            foreach (Potion p in potions)
+            foreach (Potion p in UnityEngine.Object.FindObjectsOfType<Potion>())
             {
                 int colorIndex = p.ColorIndex;
                 // A colour with no entry in the new effect list keeps its old effect.
@@ -527,7 +524,7 @@ namespace LycansMod.Afterlife
 
         /// <summary>applies an authority action, on a player index where it has a
         /// target: the timed effects last the configured duration</summary>
-        static bool Apply(Afterlife.AfterlifeState s, int act, int argument)
+        static bool Apply(AfterlifeState s, int act, int argument)
         {
             if (act == ActPotions) return RerollPotions();
             if (act == ActDoors)
