@@ -38,9 +38,8 @@ namespace LycansMods.Shared
             _window = BookUi.Overlay("ModConfigPanel", 5300);
             RectTransform root = BookUi.Centered(BookUi.Panel(_window.transform, "Panel", BookUi.Page, 18f, true).rectTransform, 1000f, 760f);
             BookUi.Vertical(root.gameObject, 6f, new RectOffset(30, 30, 24, 24));
-            foreach (ModConfigRegistry.Entry mod in ModConfigRegistry.Mods)
+            foreach (ModConfigRegistry.Entry m in ModConfigRegistry.Mods)
             {
-                ModConfigRegistry.Entry m = mod;
                 Transform title = Line(root);
                 BookUi.Text(title, m.Name, 24f, BookUi.Ink, FontStyles.Bold, TextAlignmentOptions.Left);
                 BookUi.Button(title, m.Get() ? Translations.Text("Actif : oui", "Active: yes") : Translations.Text("Actif : non", "Active: no"),
@@ -52,9 +51,8 @@ namespace LycansMods.Shared
                     BookUi.Text(box, chapter[1], 17f, BookUi.Red, FontStyles.Bold, TextAlignmentOptions.Left);
                     BookUi.Text(box, Translations.IsFrench() ? chapter[2] : chapter[3], 14f, BookUi.Ink, FontStyles.Normal, TextAlignmentOptions.Left);
                 }
-                foreach (ModConfigRegistry.Setting setting in m.Settings)
+                foreach (ModConfigRegistry.Setting s in m.Settings)
                 {
-                    ModConfigRegistry.Setting s = setting;
                     Transform row = Line(root);
                     BookUi.Button(row, "- " + s.Label, BookUi.LeatherDark, BookUi.PaperLight, 15f,
                         () => Change(() => s.Set(Mathf.Clamp(s.Get() - 1f, s.Min, s.Max))), 8f);
